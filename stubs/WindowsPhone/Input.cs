@@ -1,0 +1,43 @@
+// Stand-in for the phone's System.Windows.Input: a tap as a touch frame and a mouse button.
+using System.Collections.ObjectModel;
+using Microsoft.Devices;
+
+namespace System.Windows.Input
+{
+    public enum TouchAction { Down, Move, Up }
+
+    public class MouseButtonEventArgs : RoutedEventArgs
+    {
+        readonly Point point;
+        internal MouseButtonEventArgs(Point point) { this.point = point; }
+        public Point GetPosition(UIElement relativeTo) => relativeTo?.FromPage(point) ?? point;
+    }
+
+    public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
+
+    public sealed class TouchPoint
+    {
+        internal TouchPoint(TouchAction action, Point position) { Action = action; Position = position; }
+        public TouchAction Action { get; }
+        public Point Position { get; }
+    }
+
+    public sealed class TouchPointCollection : Collection<TouchPoint> { }
+
+    public sealed class TouchFrameEventArgs : EventArgs
+    {
+        readonly Point point;
+        internal TouchFrameEventArgs(Point point) { this.point = point; }
+        public TouchPointCollection GetTouchPoints(UIElement relativeTo) =>
+            new TouchPointCollection { new TouchPoint(TouchAction.Down, relativeTo?.FromPage(point) ?? point) };
+    }
+
+    public static class Touch
+    {
+        public static event EventHandler<TouchFrameEventArgs> FrameReported
+        {
+            add => Phone.FrameReported += value;
+            remove => Phone.FrameReported -= value;
+        }
+    }
+}
