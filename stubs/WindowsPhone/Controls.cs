@@ -9,18 +9,7 @@ namespace System.Windows.Controls
     {
         readonly UIElement owner;
         internal UIElementCollection(UIElement owner) { this.owner = owner; }
-
-        protected override void InsertItem(int index, UIElement item)
-        {
-            item.Parent = owner;
-            base.InsertItem(index, item);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this[index].Parent = null;
-            base.RemoveItem(index);
-        }
+        protected override void InsertItem(int index, UIElement item) { item.Parent = owner; base.InsertItem(index, item); }
     }
 
     public class Panel : FrameworkElement
@@ -41,19 +30,8 @@ namespace System.Windows.Controls
     public class ContentControl : FrameworkElement
     {
         object content;
-
-        public object Content
-        {
-            get => content;
-            set
-            {
-                content = value;
-                if (value is UIElement element)
-                    element.Parent = this;
-            }
-        }
-
-        internal override IEnumerable<UIElement> VisualChildren() => content is UIElement element ? new[] { element } : Array.Empty<UIElement>();
+        public object Content { get => content; set { content = value; if (value is UIElement element) element.Parent = this; } }
+        internal override IEnumerable<UIElement> VisualChildren() => content is UIElement element ? new[] { element } : new UIElement[0];
     }
 
     public class UserControl : ContentControl { }
@@ -64,13 +42,7 @@ namespace System.Windows.Controls
         internal void OnClick() => Click?.Invoke(this, new RoutedEventArgs());
     }
 
-    public class TextBlock : FrameworkElement
-    {
-        public string Text { get; set; }
-    }
+    public class TextBlock : FrameworkElement { public string Text { get; set; } }
 
-    public class Image : FrameworkElement
-    {
-        public ImageSource Source { get; set; }
-    }
+    public class Image : FrameworkElement { public ImageSource Source { get; set; } }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the phone itself (Microsoft.Devices): it launches the app, runs its frames and takes taps, buttons and sensor readings.
+// Stand-in for the phone itself (Microsoft.Devices): it launches the app, runs its frames, takes taps, buttons and sensor readings, and keeps the app's settings.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -26,51 +26,39 @@ namespace Microsoft.Devices
     public static class Phone
     {
         static readonly Stopwatch clock = Stopwatch.StartNew();
-        internal static ConcurrentQueue<Action> Queue = new ConcurrentQueue<Action>();
-        internal static List<DispatcherTimer> Timers = new List<DispatcherTimer>();
-        internal static List<Storyboard> Storyboards = new List<Storyboard>();
-        internal static List<Accelerometer> Accelerometers = new List<Accelerometer>();
+        internal static ConcurrentQueue<Action> Queue;
+        internal static List<DispatcherTimer> Timers;
+        internal static List<Storyboard> Storyboards;
+        internal static List<Accelerometer> Accelerometers;
         internal static EventHandler Rendering;
         internal static EventHandler<TouchFrameEventArgs> FrameReported;
         internal static PhoneApplicationFrame Frame;
         internal static TimeSpan Now => clock.Elapsed;
-
-        // Where the phone says what it does (a vibration).
         public static TextWriter Out = Console.Out;
         public static bool Running { get; private set; }
 
         // A fresh phone: the app's Application subclass, Launching, then the manifest's first page.
         public static void Launch(Assembly app)
         {
-            Queue = new ConcurrentQueue<Action>();
-            Timers = new List<DispatcherTimer>();
-            Storyboards = new List<Storyboard>();
-            Accelerometers = new List<Accelerometer>();
-            Rendering = null;
-            FrameReported = null;
-            Frame = null;
-            IsolatedStorageSettings.Current = null;
-            Running = true;
+            (Queue, Timers, Storyboards, Accelerometers) = (new(), new(), new(), new());
+            (Rendering, FrameReported, Frame, IsolatedStorageSettings.Current, Running) = (null, null, null, null, true);
             Run(() =>
             {
                 Activator.CreateInstance(app.GetTypes().First(t => t.IsSubclassOf(typeof(Application))));
                 PhoneApplicationService.Current.OnLaunching();
-                using (var manifest = app.GetManifestResourceStream("Properties/WMAppManifest.xml"))
-                {
-                    var task = XDocument.Load(manifest).Descendants().First(e => e.Name.LocalName == "DefaultTask");
-                    Frame.Navigate(new Uri("/" + (string)task.Attribute("NavigationPage"), UriKind.Relative));
-                }
+                using var manifest = app.GetManifestResourceStream("Properties/WMAppManifest.xml");
+                var task = XDocument.Load(manifest).Descendants().First(e => e.Name.LocalName == "DefaultTask");
+                Frame.Navigate(new Uri("/" + task.Attribute("NavigationPage").Value, UriKind.Relative));
             });
         }
 
         public static void Tap(double x, double y) => Run(() =>
         {
-            var point = new Point(x, y);
-            FrameReported?.Invoke(null, new TouchFrameEventArgs(point));
-            (Frame.Content as UIElement)?.OnMouseLeftButtonDown(new MouseButtonEventArgs(point));
+            FrameReported?.Invoke(null, new TouchFrameEventArgs(new Point(x, y)));
+            ((UIElement)Frame.Content).OnMouseLeftButtonDown(new MouseButtonEventArgs(new Point(x, y)));
         });
 
-        // Presses the button on the page whose content or x:Name is text; false when there is none.
+        // Presses the page's button whose content or x:Name is text; false when there is none.
         public static bool Press(string text)
         {
             var button = Elements((UIElement)Frame.Content).OfType<Button>().FirstOrDefault(b => text.Equals(b.Content) || text == b.Name);
@@ -83,7 +71,7 @@ namespace Microsoft.Devices
         public static void Accel(double x, double y, double z) => Run(() => Task.Run(() =>
         {
             foreach (var accelerometer in Accelerometers.ToArray())
-                accelerometer.OnReadingChanged(new AccelerometerReadingEventArgs(x, y, z));
+                accelerometer.OnReadingChanged(new AccelerometerReadingEventArgs { X = x, Y = y, Z = z });
         }).GetAwaiter().GetResult());
 
         // The hardware Back key: the page before, or on the first page the app closes.
@@ -99,39 +87,23 @@ namespace Microsoft.Devices
             Running = false;
         }
 
-        // Lets the time pass, about 60 frames a second.
+        // Lets the time pass, at about 60 frames a second.
         public static void Wait(double seconds)
         {
-            var end = Now + TimeSpan.FromSeconds(seconds);
-            while (Running && Now < end)
-            {
+            for (var end = Now + TimeSpan.FromSeconds(seconds); Running && Now < end; Thread.Sleep(16))
                 Run(RunFrame);
-                Thread.Sleep(16);
-            }
         }
 
-        // The page's class, its texts, its buttons and each visible image with its place.
-        public static string Screen()
+        public static string Screen() => "page " + Frame.Content.GetType().Name + "\n" + string.Concat(Elements((UIElement)Frame.Content).Select(e => e switch
         {
-            var screen = new StringWriter();
-            screen.WriteLine("page " + Frame.Content.GetType().Name);
-            foreach (var element in Elements((UIElement)Frame.Content))
-            {
-                if (element is TextBlock text)
-                    screen.WriteLine("text " + text.Text);
-                else if (element is Button button)
-                    screen.WriteLine("button " + button.Content);
-                else if (element is Image image && image.Source is BitmapImage bitmap)
-                {
-                    var p = image.Position();
-                    screen.WriteLine(string.Format(CultureInfo.InvariantCulture, "image {0} {1:0.#} {2:0.#}", bitmap.UriSource, p.X, p.Y));
-                }
-            }
-            return screen.ToString();
-        }
+            TextBlock t => "text " + t.Text + "\n",
+            Button b => "button " + b.Content + "\n",
+            Image { Source: BitmapImage b } i => string.Format(CultureInfo.InvariantCulture, "image {0} {1:0.#} {2:0.#}\n", b.UriSource, i.Position().X, i.Position().Y),
+            _ => ""
+        }));
 
-        static IEnumerable<UIElement> Elements(UIElement element) =>
-            element.Visibility != Visibility.Visible ? Enumerable.Empty<UIElement>() : new[] { element }.Concat(element.VisualChildren().SelectMany(Elements));
+        static IEnumerable<UIElement> Elements(UIElement e) =>
+            e.Visibility == Visibility.Visible ? e.VisualChildren().SelectMany(Elements).Prepend(e) : Enumerable.Empty<UIElement>();
 
         // One frame: the queued actions, the due timers, the running storyboards, then Rendering.
         static void RunFrame()
@@ -161,12 +133,11 @@ namespace Microsoft.Devices
             }
             catch (Exception ex)
             {
-                var e = new ApplicationUnhandledExceptionEventArgs(ex is TargetInvocationException t ? t.InnerException : ex);
+                var e = new ApplicationUnhandledExceptionEventArgs((ex as TargetInvocationException)?.InnerException ?? ex);
                 Application.Current?.OnUnhandledException(e);
-                if (e.Handled)
-                    return;
-                Running = false;
-                throw;
+                Running = e.Handled;
+                if (!e.Handled)
+                    throw;
             }
         }
     }
@@ -182,10 +153,9 @@ namespace Microsoft.Devices.Sensors
 {
     public class AccelerometerReadingEventArgs : EventArgs
     {
-        internal AccelerometerReadingEventArgs(double x, double y, double z) { X = x; Y = y; Z = z; }
-        public double X { get; }
-        public double Y { get; }
-        public double Z { get; }
+        public double X { get; internal set; }
+        public double Y { get; internal set; }
+        public double Z { get; internal set; }
     }
 
     public sealed class Accelerometer
@@ -199,56 +169,38 @@ namespace Microsoft.Devices.Sensors
 
 namespace System.IO.IsolatedStorage
 {
-    // The app's settings, kept in .NET's isolated storage on each change, read again at the next launch.
+    // The app's settings, written to .NET's isolated storage on each change and read again at the next launch.
     public sealed class IsolatedStorageSettings
     {
-        const string File = "ApplicationSettings";
         internal static IsolatedStorageSettings Current;
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
-
-        public static IsolatedStorageSettings ApplicationSettings
-        {
-            get
-            {
-                if (Current != null)
-                    return Current;
-                Current = new IsolatedStorageSettings();
-                using (var store = IsolatedStorageFile.GetUserStoreForAssembly())
-                    if (store.FileExists(File))
-                        using (var reader = new StreamReader(store.OpenFile(File, FileMode.Open)))
-                            for (var line = reader.ReadLine(); line != null; line = reader.ReadLine())
-                            {
-                                var cells = line.Split('\t');
-                                Current.values[cells[0]] = Convert.ChangeType(cells[2], Type.GetType(cells[1]), CultureInfo.InvariantCulture);
-                            }
-                return Current;
-            }
-        }
-
+        public static IsolatedStorageSettings ApplicationSettings => Current ??= Load();
         public bool Contains(string key) => values.ContainsKey(key);
+        public object this[string key] { get => values[key]; set { values[key] = value; Save(); } }
+        public void Add(string key, object value) { values.Add(key, value); Save(); }
 
-        public object this[string key]
+        // A line a setting: key, type and value, split by tabs.
+        static IsolatedStorageSettings Load()
         {
-            get => values[key];
-            set
+            var settings = new IsolatedStorageSettings();
+            using var store = IsolatedStorageFile.GetUserStoreForAssembly();
+            if (!store.FileExists("settings"))
+                return settings;
+            using var reader = new StreamReader(store.OpenFile("settings", FileMode.Open));
+            foreach (var line in reader.ReadToEnd().Split('\n', StringSplitOptions.RemoveEmptyEntries))
             {
-                values[key] = value;
-                Save();
+                var cells = line.Split('\t');
+                settings.values[cells[0]] = Convert.ChangeType(cells[2], Type.GetType(cells[1]), CultureInfo.InvariantCulture);
             }
-        }
-
-        public void Add(string key, object value)
-        {
-            values.Add(key, value);
-            Save();
+            return settings;
         }
 
         void Save()
         {
-            using (var store = IsolatedStorageFile.GetUserStoreForAssembly())
-            using (var writer = new StreamWriter(store.CreateFile(File)))
-                foreach (var pair in values)
-                    writer.WriteLine(pair.Key + "\t" + pair.Value.GetType().FullName + "\t" + Convert.ToString(pair.Value, CultureInfo.InvariantCulture));
+            using var store = IsolatedStorageFile.GetUserStoreForAssembly();
+            using var writer = new StreamWriter(store.CreateFile("settings"));
+            foreach (var pair in values)
+                writer.Write(pair.Key + "\t" + pair.Value.GetType() + "\t" + Convert.ToString(pair.Value, CultureInfo.InvariantCulture) + "\n");
         }
     }
 }

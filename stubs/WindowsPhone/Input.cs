@@ -1,6 +1,5 @@
 // Stand-in for the phone's System.Windows.Input: a tap as a touch frame and a mouse button.
 using System.Collections.ObjectModel;
-using Microsoft.Devices;
 
 namespace System.Windows.Input
 {
@@ -17,9 +16,8 @@ namespace System.Windows.Input
 
     public sealed class TouchPoint
     {
-        internal TouchPoint(TouchAction action, Point position) { Action = action; Position = position; }
-        public TouchAction Action { get; }
-        public Point Position { get; }
+        public TouchAction Action { get; internal set; }
+        public Point Position { get; internal set; }
     }
 
     public sealed class TouchPointCollection : Collection<TouchPoint> { }
@@ -28,16 +26,11 @@ namespace System.Windows.Input
     {
         readonly Point point;
         internal TouchFrameEventArgs(Point point) { this.point = point; }
-        public TouchPointCollection GetTouchPoints(UIElement relativeTo) =>
-            new TouchPointCollection { new TouchPoint(TouchAction.Down, relativeTo?.FromPage(point) ?? point) };
+        public TouchPointCollection GetTouchPoints(UIElement relativeTo) => new TouchPointCollection { new TouchPoint { Action = TouchAction.Down, Position = relativeTo?.FromPage(point) ?? point } };
     }
 
     public static class Touch
     {
-        public static event EventHandler<TouchFrameEventArgs> FrameReported
-        {
-            add => Phone.FrameReported += value;
-            remove => Phone.FrameReported -= value;
-        }
+        public static event EventHandler<TouchFrameEventArgs> FrameReported { add => Microsoft.Devices.Phone.FrameReported += value; remove => Microsoft.Devices.Phone.FrameReported -= value; }
     }
 }

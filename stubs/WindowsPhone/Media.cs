@@ -17,11 +17,7 @@ namespace System.Windows.Media
 
     public static class CompositionTarget
     {
-        public static event EventHandler Rendering
-        {
-            add => Phone.Rendering += value;
-            remove => Phone.Rendering -= value;
-        }
+        public static event EventHandler Rendering { add => Phone.Rendering += value; remove => Phone.Rendering -= value; }
     }
 }
 
@@ -41,10 +37,7 @@ namespace System.Windows.Media.Imaging
 
 namespace System.Windows.Media.Animation
 {
-    public class Timeline : DependencyObject
-    {
-        internal string TargetName, TargetProperty;
-    }
+    public class Timeline : DependencyObject { internal string TargetName, TargetProperty; }
 
     public sealed class EasingDoubleKeyFrame : DependencyObject
     {
@@ -52,10 +45,7 @@ namespace System.Windows.Media.Animation
         public double Value { get; set; }
     }
 
-    public sealed class DoubleAnimationUsingKeyFrames : Timeline
-    {
-        public List<EasingDoubleKeyFrame> KeyFrames { get; } = new List<EasingDoubleKeyFrame>();
-    }
+    public sealed class DoubleAnimationUsingKeyFrames : Timeline { public List<EasingDoubleKeyFrame> KeyFrames { get; } = new List<EasingDoubleKeyFrame>(); }
 
     public sealed class Storyboard : Timeline
     {
@@ -65,6 +55,7 @@ namespace System.Windows.Media.Animation
         public event EventHandler Completed;
         public static void SetTargetName(Timeline element, string name) => element.TargetName = name;
         public static void SetTargetProperty(Timeline element, string path) => element.TargetProperty = path;
+        public void Stop() => Phone.Storyboards.Remove(this);
 
         public void Begin()
         {
@@ -72,8 +63,6 @@ namespace System.Windows.Media.Animation
             if (!Phone.Storyboards.Contains(this))
                 Phone.Storyboards.Add(this);
         }
-
-        public void Stop() => Phone.Storyboards.Remove(this);
 
         // Sets the value of each key frame whose time has passed; Completed once all have.
         internal void Step()

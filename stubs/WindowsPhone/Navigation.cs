@@ -4,16 +4,13 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
+using System.Xml.Linq;
 
 namespace System.Windows.Navigation
 {
     public class NavigationEventArgs : EventArgs { }
 
-    public class NavigationFailedEventArgs : EventArgs
-    {
-        internal NavigationFailedEventArgs(Uri uri) { Uri = uri; }
-        public Uri Uri { get; }
-    }
+    public class NavigationFailedEventArgs : EventArgs { }
 
     public sealed class NavigationService
     {
@@ -43,18 +40,17 @@ namespace Microsoft.Phone.Controls
         // Creates the x:Class that the uri's xaml names; a uri that names no page fails the navigation.
         public bool Navigate(Uri source)
         {
-            var name = (string)Xaml.Read(source)?.Attribute(Xaml.X + "Class");
-            var type = name == null ? null : Xaml.Find(name);
+            var type = Xaml.Read(source)?.Attribute(Xaml.X + "Class") is XAttribute name ? Xaml.Find(name.Value) : null;
             if (type == null)
+                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs());
+            else
             {
-                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs(source));
-                return false;
+                var page = (PhoneApplicationPage)Activator.CreateInstance(type);
+                if (Content is PhoneApplicationPage old)
+                    backStack.Push(old);
+                Show(page);
             }
-            var page = (PhoneApplicationPage)Activator.CreateInstance(type);
-            if (Content is PhoneApplicationPage old)
-                backStack.Push(old);
-            Show(page);
-            return true;
+            return type != null;
         }
 
         internal bool GoBack()
@@ -99,8 +95,10 @@ namespace Microsoft.Phone.Shell
         public IdleDetectionMode UserIdleDetectionMode { get; set; }
         public event EventHandler<LaunchingEventArgs> Launching;
         public event EventHandler<ClosingEventArgs> Closing;
+#pragma warning disable CS0067 // the phone never sends the app to the background here
         public event EventHandler<ActivatedEventArgs> Activated;
         public event EventHandler<DeactivatedEventArgs> Deactivated;
+#pragma warning restore CS0067
         internal void OnLaunching() => Launching?.Invoke(this, new LaunchingEventArgs());
         internal void OnClosing() => Closing?.Invoke(this, new ClosingEventArgs());
     }

@@ -24,9 +24,9 @@ namespace System.Windows
 
     public struct Rect
     {
-        readonly double x, y, width, height;
-        public Rect(double x, double y, double width, double height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-        public bool Contains(Point point) => point.X >= x && point.X <= x + width && point.Y >= y && point.Y <= y + height;
+        readonly Point from, to;
+        public Rect(double x, double y, double width, double height) { from = new Point(x, y); to = new Point(x + width, y + height); }
+        public bool Contains(Point point) => point.X >= from.X && point.X <= to.X && point.Y >= from.Y && point.Y <= to.Y;
     }
 
     public class DependencyObject
@@ -42,7 +42,7 @@ namespace System.Windows
         public Transform RenderTransform { get; set; }
         public event MouseButtonEventHandler MouseLeftButtonDown;
         protected internal virtual void OnMouseLeftButtonDown(MouseButtonEventArgs e) => MouseLeftButtonDown?.Invoke(this, e);
-        internal virtual IEnumerable<UIElement> VisualChildren() => Array.Empty<UIElement>();
+        internal virtual IEnumerable<UIElement> VisualChildren() => new UIElement[0];
 
         // Page coordinates: Canvas.Left/Top plus TranslateTransforms, up the tree.
         internal Point Position()
@@ -52,39 +52,29 @@ namespace System.Windows
             return new Point(p.X + Left + (t?.X ?? 0), p.Y + Top + (t?.Y ?? 0));
         }
 
-        internal Point FromPage(Point p)
-        {
-            var o = Position();
-            return new Point(p.X - o.X, p.Y - o.Y);
-        }
+        internal Point FromPage(Point p) => new Point(p.X - Position().X, p.Y - Position().Y);
     }
 
     public class FrameworkElement : UIElement
     {
-        internal Dictionary<string, object> Names;
+        internal Dictionary<string, object> Names = new Dictionary<string, object>();
         public string Name { get; set; }
         public Dictionary<object, object> Resources { get; } = new Dictionary<object, object>();
         public event RoutedEventHandler Loaded;
-        public object FindName(string name) => Names != null && Names.TryGetValue(name, out var o) ? o : null;
+        public object FindName(string name) => Names.GetValueOrDefault(name);
         internal void OnLoaded() => Loaded?.Invoke(this, new RoutedEventArgs());
     }
 
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
-        public ApplicationUnhandledExceptionEventArgs(Exception ex) { ExceptionObject = ex; }
+        internal ApplicationUnhandledExceptionEventArgs(Exception e) { ExceptionObject = e; }
         public Exception ExceptionObject { get; }
         public bool Handled { get; set; }
     }
 
-    public sealed class Settings
-    {
-        public bool EnableFrameRateCounter { get; set; }
-    }
+    public sealed class Settings { public bool EnableFrameRateCounter { get; set; } }
 
-    public sealed class SilverlightHost
-    {
-        public Settings Settings { get; } = new Settings();
-    }
+    public sealed class SilverlightHost { public Settings Settings { get; } = new Settings(); }
 
     public class Application
     {
@@ -95,17 +85,14 @@ namespace System.Windows
         public IList ApplicationLifetimeObjects { get; } = new List<object>();
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
         internal void OnUnhandledException(ApplicationUnhandledExceptionEventArgs e) => UnhandledException?.Invoke(this, e);
+        public static void LoadComponent(object component, Uri resourceLocator) => Xaml.Load(component, Xaml.Read(resourceLocator) ?? throw new IOException("no " + resourceLocator));
 
-        public static void LoadComponent(object component, Uri resourceLocator) =>
-            Xaml.Load(component, Xaml.Read(resourceLocator) ?? throw new IOException("no resource " + resourceLocator));
-
-        // "/Assembly;component/path" or "/path" in the app's assembly; null when there is no such resource.
+        // "/Assembly;component/path", or "/path" in the app's assembly; null when there is no such resource.
         internal static Stream Open(Uri uri)
         {
             var s = uri.OriginalString.TrimStart('/');
             var i = s.IndexOf(";component/", StringComparison.Ordinal);
-            var assembly = i < 0 ? Current.GetType().Assembly : Assembly.Load(s.Substring(0, i));
-            return assembly.GetManifestResourceStream(i < 0 ? s : s.Substring(i + 11));
+            return (i < 0 ? Current.GetType().Assembly : Assembly.Load(s.Substring(0, i))).GetManifestResourceStream(s.Substring(i < 0 ? 0 : i + 11));
         }
     }
 }
