@@ -1,4 +1,4 @@
-// Stand-in for the phone's screen, buttons and sensor: reads one input line at a time and hands it to the phone.
+// Stand-in for the phone's screen, buttons and sensor: hands each typed line to the phone.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -8,34 +8,18 @@ using Microsoft.Devices;
 Phone.Launch(Assembly.Load("恭喜发财"));
 for (var line = Console.ReadLine(); line != null && Phone.Running; line = Console.ReadLine())
 {
-    var words = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-    var numbers = words.Length < 2 ? new double[0] : words[1].Split(' ', StringSplitOptions.RemoveEmptyEntries)
-        .Select(w => double.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out var n) ? n : double.NaN).ToArray();
-    var count = numbers.Any(double.IsNaN) ? -1 : numbers.Length;
+    var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+    var n = words.Skip(1).Select(w => double.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : double.NaN).Where(d => !double.IsNaN(d)).ToArray();
+    var text = string.Join(" ", words.Skip(1));
     switch (words.FirstOrDefault())
     {
-        case "tap" when count == 2:
-            Phone.Tap(numbers[0], numbers[1]);
-            break;
-        case "press" when words.Length == 2:
-            if (!Phone.Press(words[1].Trim()))
-                Console.WriteLine("no button " + words[1].Trim());
-            break;
-        case "accel" when count == 3:
-            Phone.Accel(numbers[0], numbers[1], numbers[2]);
-            break;
-        case "back" when words.Length == 1:
-            Phone.Back();
-            break;
-        case "wait" when count == 1:
-            Phone.Wait(numbers[0]);
-            break;
-        case "screen" when words.Length == 1:
-            Console.Write(Phone.Screen());
-            break;
-        default:
-            Console.WriteLine("can't read \"" + line + "\": tap X Y, press TEXT, accel X Y Z, back, wait S or screen");
-            break;
+        case "tap" when words.Length == 3 && n.Length == 2: Phone.Tap(n[0], n[1]); break;
+        case "press" when words.Length > 1: Console.Write(Phone.Press(text) ? "" : "no button " + text + "\n"); break;
+        case "accel" when words.Length == 4 && n.Length == 3: Phone.Accel(n[0], n[1], n[2]); break;
+        case "back" when words.Length == 1: Phone.Back(); break;
+        case "wait" when words.Length == 2 && n.Length == 1: Phone.Wait(n[0]); break;
+        case "screen" when words.Length == 1: Console.Write(Phone.Screen()); break;
+        default: Console.WriteLine("can't read \"" + line + "\": tap X Y, press TEXT, accel X Y Z, back, wait S or screen"); break;
     }
 }
 if (Phone.Running)
