@@ -52,7 +52,11 @@ namespace System.Windows
             return new Point(p.X + Left + (t?.X ?? 0), p.Y + Top + (t?.Y ?? 0));
         }
 
-        internal Point FromPage(Point p) => new Point(p.X - Position().X, p.Y - Position().Y);
+        internal Point FromPage(Point p)
+        {
+            var origin = Position();
+            return new Point(p.X - origin.X, p.Y - origin.Y);
+        }
     }
 
     public class FrameworkElement : UIElement
