@@ -49,8 +49,6 @@ namespace 恭喜发财
         public Game()
         {
             InitializeComponent();
-            //add event listener
-            CompositionTarget.Rendering += new EventHandler(CompositionTarget_Rendering);
 
             //init data 
             Start(TimeSpan.Zero);
@@ -59,7 +57,6 @@ namespace 恭喜发财
             //init accelerometer
             accelerometer.ReadingChanged += new EventHandler<AccelerometerReadingEventArgs>(accelerometer_ReadingChanged);
             accelerometer.TimeBetweenUpdates = TimeSpan.FromMilliseconds(500);
-            accelerometer.Start();
 
             // This label mapping must stay the same as the one in Button_Click.
             if (!isVibrate)
@@ -70,11 +67,16 @@ namespace 恭喜发财
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
             Touch.FrameReported += Touch_FrameReported;
+            //add event listener
+            CompositionTarget.Rendering += new EventHandler(CompositionTarget_Rendering);
+            accelerometer.Start();
             base.OnNavigatedTo(e);
         }
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
             Touch.FrameReported -= Touch_FrameReported;
+            CompositionTarget.Rendering -= new EventHandler(CompositionTarget_Rendering);
+            accelerometer.Stop();
             for (int i = gameCanvas.Children.Count - 1; i >= 0; i--)
             {
                 var temp = gameCanvas.Children[i] as IDisposable;
@@ -231,6 +233,10 @@ namespace 恭喜发财
         void Touch_FrameReported(object sender, TouchFrameEventArgs e)
         {
             TouchPointCollection touchPoints = e.GetTouchPoints(this.gameCanvas);
+            // The touch is handled here, so the phone must not promote it to OnMouseLeftButtonDown too.
+            TouchPoint primary = e.GetPrimaryTouchPoint(null);
+            if (primary != null && primary.Action == TouchAction.Down)
+                e.SuspendMousePromotionUntilTouchUp();
 
             // Every Down point in a frame is handled, so a multi-finger touch can collect several
             // coins.

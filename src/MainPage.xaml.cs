@@ -77,6 +77,12 @@ namespace 恭喜发财
             temp.Speed = speed / 2 - (random.NextDouble() + random.Next(0, speed));
             // Jump height is between -100 and -164.
             temp.JumpEndY = -100 - random.Next(0, 65);
+            // The oldest coin goes once 10 are up, so coins and their timers don't pile up.
+            if (gameCanvas.Children.Count >= 10)
+            {
+                (gameCanvas.Children[0] as Gold).Dispose();
+                gameCanvas.Children.RemoveAt(0);
+            }
             gameCanvas.Children.Add(temp);
             temp.X = 200;
             temp.Y = 600;

@@ -57,6 +57,9 @@ namespace 恭喜发财.Tests
             Assert.NotEqual(before[1].X, after[1].X);
             Phone.Press("test");
             Assert.Equal(after.Append(("m00", 200, 600)), Coins());
+            for (int i = 0; i < 10; i++)
+                Phone.Press("test");
+            Assert.Equal(10, Coins().Length);
         }
 
         [Fact]
@@ -192,14 +195,26 @@ namespace 恭喜发财.Tests
         [Fact]
         public void AboutOpensFromTheGameAndBackReturnsToIt()
         {
+            SetVibrate();
             var game = Game;
             game.Scroce = 5;
             Assert.False(game.NavigationService.Navigate(new Uri("/Nowhere.xaml", UriKind.Relative)));
             Phone.Press("关于");
             Assert.StartsWith("page About\ntext 恭喜发财\n", Phone.Screen());
+            var clock = (TextBlock)game.FindName("texttime");
+            var time = clock.Text;
+            Phone.Accel(0, 0, 0);
+            Phone.Accel(1.5, 1.5, 0);
+            Phone.Wait(0.1);
+            Assert.Equal(time, clock.Text);
+            Assert.Empty(Said.ToString());
             Phone.Back();
             Assert.Same(game, Page);
             Assert.Contains("\ntext 5\n", Phone.Screen());
+            Phone.Accel(0, 0, 0);
+            Phone.Accel(1.5, 1.5, 0);
+            Phone.Wait(0.1);
+            Assert.Equal("vibrate 100 ms\n", Said.ToString());
         }
     }
 }

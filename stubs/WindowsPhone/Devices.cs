@@ -54,8 +54,10 @@ namespace Microsoft.Devices
 
         public static void Tap(double x, double y) => Run(() =>
         {
-            FrameReported?.Invoke(null, new TouchFrameEventArgs(new Point(x, y)));
-            ((UIElement)Frame.Content).OnMouseLeftButtonDown(new MouseButtonEventArgs(new Point(x, y)));
+            var touch = new TouchFrameEventArgs(new Point(x, y));
+            FrameReported?.Invoke(null, touch);
+            if (!touch.Suspended)
+                ((UIElement)Frame.Content).OnMouseLeftButtonDown(new MouseButtonEventArgs(new Point(x, y)));
         });
 
         // Presses the page's button whose content or x:Name is text; false when there is none.
@@ -163,6 +165,7 @@ namespace Microsoft.Devices.Sensors
         public TimeSpan TimeBetweenUpdates { get; set; }
         public event EventHandler<AccelerometerReadingEventArgs> ReadingChanged;
         public void Start() => Phone.Accelerometers.Add(this);
+        public void Stop() => Phone.Accelerometers.Remove(this);
         internal void OnReadingChanged(AccelerometerReadingEventArgs e) => ReadingChanged?.Invoke(this, e);
     }
 }

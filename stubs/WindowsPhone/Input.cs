@@ -25,8 +25,11 @@ namespace System.Windows.Input
     public sealed class TouchFrameEventArgs : EventArgs
     {
         readonly Point point;
+        internal bool Suspended;
         internal TouchFrameEventArgs(Point point) { this.point = point; }
-        public TouchPointCollection GetTouchPoints(UIElement relativeTo) => new TouchPointCollection { new TouchPoint { Action = TouchAction.Down, Position = relativeTo?.FromPage(point) ?? point } };
+        public TouchPointCollection GetTouchPoints(UIElement relativeTo) => new TouchPointCollection { GetPrimaryTouchPoint(relativeTo) };
+        public TouchPoint GetPrimaryTouchPoint(UIElement relativeTo) => new TouchPoint { Action = TouchAction.Down, Position = relativeTo?.FromPage(point) ?? point };
+        public void SuspendMousePromotionUntilTouchUp() => Suspended = true;
     }
 
     public static class Touch
