@@ -175,7 +175,7 @@ namespace 恭喜发财
                 temp.ThisGlodType = EmGoldType.Gold;  
             int speed = 12;
             temp.Speed = speed / 2 - (random.NextDouble() + random.Next(0, speed));
-            // Jump height is between 0 and -99. IsD uses it to place the hit box.
+            // Jump height is between 0 and -99. IsHit uses it to place the hit box.
             temp.JumpEndY = -random.Next(0, 100);            
             gameCanvas.Children.Add(temp);
             temp.X = 200;
@@ -188,7 +188,7 @@ namespace 恭喜发财
 
         public void OnGlodClick(Gold g)
         {            
-            // BeginMoveTo sets isClip, after which IsD rejects this coin, so each coin can be
+            // BeginMoveTo sets isClip, after which IsHit rejects this coin, so each coin can be
             // collected only once.
             g.OnClick = null;
             double MoveX = -g.X;
@@ -262,7 +262,7 @@ namespace 恭喜发财
             // gameCanvas is expected to hold only Gold children.
             for (int i = 0; i < gameCanvas.Children.Count; i++)
             {
-                if ((gameCanvas.Children[i] as Gold).IsD(pt))
+                if ((gameCanvas.Children[i] as Gold).IsHit(pt))
                 {
                     OnGlodClick(gameCanvas.Children[i] as Gold);
                     break;

@@ -50,7 +50,7 @@ namespace 恭喜发财
         /// </summary>
         /// <param name="pt"></param>
         /// <returns></returns>
-        public bool IsD(Point pt)
+        public bool IsHit(Point pt)
         {
             // While the coin flies to its target (isClip), taps no longer hit it.
             if (isClip)
