@@ -100,11 +100,11 @@ namespace 恭喜发财
             }
             else
             {
-                var y_jiao = Math.Abs(e.Z - o_z);
+                var z_size = Math.Abs(e.Z - o_z);
                 var xy_size = Math.Sqrt(Math.Pow(e.X - o_x, 2) + Math.Pow(e.Y - o_y, 2));
                 // This equals the Euclidean distance sqrt(dx²+dy²+dz²) between successive
                 // readings. For example, a change of (0.6, 0.8, 0) gives 1.0.
-                var distance3D = Math.Sqrt(Math.Pow(y_jiao ,2) + Math.Pow(xy_size, 2));
+                var distance3D = Math.Sqrt(Math.Pow(z_size ,2) + Math.Pow(xy_size, 2));
                 // Each throw raises the threshold by 0.5, so continued shaking needs more force.
                 // CompositionTarget_Rendering lowers it by 0.01 per frame while it is above 1, so
                 // 1.5 returns to 1 after about 50 frames.
