@@ -191,10 +191,8 @@ namespace 恭喜发财
             // BeginMoveTo sets isClip, after which IsHit rejects this coin, so each coin can be
             // collected only once.
             g.OnClick = null;
-            double MoveX = -g.X;
             // For example, a coin at (200, 600) gets targets (-200, 120).
-            double MoveY = 720-g.Y;
-            g.BeginMoveTo(MoveX, MoveY);
+            g.BeginMoveTo(-g.X, 720-g.Y);
             // Assigned after BeginMoveTo starts the storyboard. This is in time because Completed
             // fires only when the storyboard finishes.
             g.OnMoveToEnd = OnGoldMoveToEnd;            
@@ -222,13 +220,11 @@ namespace 恭喜发财
         }
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
-            var pt = e.GetPosition(gameCanvas);
-            OnMouseLeftDown(pt); 
+            OnMouseLeftDown(e.GetPosition(gameCanvas));
             base.OnMouseLeftButtonDown(e);
         }
         private void gameCanvas_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            var pt = e.GetPosition(gameCanvas);
         }
         void Touch_FrameReported(object sender, TouchFrameEventArgs e)
         {

@@ -90,7 +90,7 @@ namespace 恭喜发财
             // of them.
             foreach (var temp in LayoutRoot.Children)
                 temp.Visibility = Visibility.Collapsed;
-            (LayoutRoot.Children[iframe] as UIElement).Visibility = Visibility.Visible;
+            LayoutRoot.Children[iframe].Visibility = Visibility.Visible;
             iframe++;
             if (iframe >= 10)
                 iframe = 0;
